@@ -92,9 +92,9 @@ namespace TelroRel
         private const Key UpKey = Key.UpArrow;
         private const Key DownKey = Key.DownArrow;
 
-        private const string SoundPath = "sound\\";
-        private const string ImagePath = "image\\";
-        private const string DataPath = "dat\\";
+        private const string SoundPath = "sound/";
+        private const string ImagePath = "image/";
+        private const string DataPath = "dat/";
 
         public void Dispose()
         {
@@ -239,7 +239,7 @@ namespace TelroRel
             rightObject.SetArea(13, 192, 288, 160, 96);
 
             //フォント
-            font.LoadTexture("image\\font.png");
+            font.LoadTexture("image/font.png");
             // The indexes are character codes: 48+ is '0'-'9', and 65+ and 78+ are 'A'-'Z' in two
             // rows of 13 glyphs. 97+ and 110+ do the same for lower case. Each glyph is a 25x37
             // cell.

@@ -47,10 +47,10 @@ namespace TelroRel {
 		private const Key UpKey    = Key.UpArrow;
 		private const Key DownKey  = Key.DownArrow;
 
-		private const string SoundPath = @"sound\";
-		private const string ImagePath = @"image\";
-		private const string DataPath = @"dat\";
-		private const string ReplayPath = @"replay\";
+		private const string SoundPath = @"sound/";
+		private const string ImagePath = @"image/";
+		private const string DataPath = @"dat/";
+		private const string ReplayPath = @"replay/";
 
 		// デバイス
 		private MyUtil.DGDevice dgDevice;

@@ -58,7 +58,7 @@ namespace TelroRel
      private DGTexture textureSet;
      private DGTexture textureCursor;
      
-     private const string defaultThumbnail = @".\data\thumb_default.png";
+     private const string defaultThumbnail = @"./data/thumb_default.png";
      private DGTexture textureThumbnail;
 
      private int voxBGM;
@@ -96,8 +96,8 @@ namespace TelroRel
      const string    HardListName    = @"hard.sl";
      const string    HellListName    = @"hell.sl";
 
-     const string    StagePackPath   = @".\dat\stage.list";
-     const string    ListPath        = @".\dat\";
+     const string    StagePackPath   = @"./dat/stage.list";
+     const string    ListPath        = @"./dat/";
 
      private Point CharacterPos;
      private Point WindowPos;
@@ -298,10 +298,10 @@ namespace TelroRel
        SceneContext sc = (SceneContext)context;
    #region StageSelectInitialize
        // テクスチャーの読み込み。
-       textureSet = new DGTexture(@".\image\ssel.png", Color.FromArgb(255, 0, 255), 30);
+       textureSet = new DGTexture(@"./image/ssel.png", Color.FromArgb(255, 0, 255), 30);
        // Twelve areas, indices 0–11, are set on this texture below.
-       textureCursor = new DGTexture(@".\image\houki3.png", Color.FromArgb(255, 0, 255), 12);
-       textureThumbnail = new DGTexture(@".\image\thumb_default.png", Color.FromArgb(255, 0, 255), 1);
+       textureCursor = new DGTexture(@"./image/houki3.png", Color.FromArgb(255, 0, 255), 12);
+       textureThumbnail = new DGTexture(@"./image/thumb_default.png", Color.FromArgb(255, 0, 255), 1);
 
        // リソースのブロック化。
        /* テクスチャに描かれるブロックの初期化 */
@@ -368,15 +368,15 @@ namespace TelroRel
        CursorPos = new Point(0, 214);
 
        /* サウンドの初期化 */   
-       voxBGM = Vox.Load(@".\sound\selectbgm.ogg");
+       voxBGM = Vox.Load(@"./sound/selectbgm.ogg");
        Vox.SetLoop(voxBGM, 9999);
 
        BufferDescription bd = new BufferDescription();
        bd.ControlVolume = true; // 音量調節有効
-       sbCursor = new SecondaryBuffer(@".\sound\undo.wav", bd, sc.SoundDevice);
-       sbDecide = new SecondaryBuffer(@".\sound\menu.wav", bd, sc.SoundDevice);
-       sbCancel = new SecondaryBuffer(@".\sound\menuselect.wav", bd, sc.SoundDevice);
-       sbPage = new SecondaryBuffer(@".\sound\paper.wav", bd, sc.SoundDevice);
+       sbCursor = new SecondaryBuffer(@"./sound/undo.wav", bd, sc.SoundDevice);
+       sbDecide = new SecondaryBuffer(@"./sound/menu.wav", bd, sc.SoundDevice);
+       sbCancel = new SecondaryBuffer(@"./sound/menuselect.wav", bd, sc.SoundDevice);
+       sbPage = new SecondaryBuffer(@"./sound/paper.wav", bd, sc.SoundDevice);
 
 
        InitializeStageLists(sc);
@@ -513,7 +513,7 @@ namespace TelroRel
 
        // If the clear file already exists, its contents win over the Cleared flags read from the
        // lists. Otherwise it is seeded from those flags and written out once.
-       cmap_ = new ClearMap(@".\dat\ya.dat", stageLists_);
+       cmap_ = new ClearMap(@"./dat/ya.dat", stageLists_);
 
        // もし「おまけ」（Easy-0）を開いていた場合は、クリアデータに作り直す。
        if (sc.Difficulty < 0)
@@ -1201,9 +1201,9 @@ namespace TelroRel
 
      private void ReloadThumbnail(string filename)
      {
-       // A bare file name is looked up under .\image\, and a missing file falls back to the
+       // A bare file name is looked up under ./image/, and a missing file falls back to the
        // default thumbnail.
-       if (Path.GetFileName(filename) == filename) filename = @".\image\" + filename;
+       if (Path.GetFileName(filename) == filename) filename = @"./image/" + filename;
        if (File.Exists(filename) == false) filename = defaultThumbnail;
 
        try

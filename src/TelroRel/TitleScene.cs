@@ -55,13 +55,13 @@ namespace TelroRel
 
 		public override void Initialize(object context)
 		{
-			texture = new DGTexture(@".\image\title.png", Color.FromArgb(0, 0, 0, 0), 4);
+			texture = new DGTexture(@"./image/title.png", Color.FromArgb(0, 0, 0, 0), 4);
 			texture.SetArea((int)TextureRegion.Bg, 0, 0, 640, 480);
 			texture.SetArea((int)TextureRegion.msgPress, 640, 0, 110, 65);
             texture.SetArea((int)TextureRegion.msgAny, 640, 80, 85, 55);
             texture.SetArea((int)TextureRegion.msgKey, 640, 140, 107, 58);
 
-            voxBGM = Vox.Load(@".\sound\bossa.ogg");
+            voxBGM = Vox.Load(@"./sound/bossa.ogg");
             // Repeats the background music for a very long time.
             Vox.SetLoop(voxBGM, 9999);
 			Vox.Play(voxBGM);

@@ -1,0 +1,59 @@
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace TelroRel.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartMakesTheTitleAndDrawsItFadedIn()
+        {
+            using (Game game = new Game())
+            {
+                game.Frames(1);
+                Assert.IsType<TitleScene>(game.Scene);
+                Color first = game.Frame.GetPixel(320, 200);
+                Thread.Sleep(250);
+                game.Frames(1);
+                // The background fades in from black over 200 ms; the menu strip's 24 pixels stay clear.
+                Assert.Equal(Color.FromArgb(0x20, 0x30, 0x50).ToArgb(), game.Frame.GetPixel(320, 200).ToArgb());
+                Assert.NotEqual(first.ToArgb(), game.Frame.GetPixel(320, 200).ToArgb());
+                Assert.Equal(Color.Black.ToArgb(), game.Frame.GetPixel(320, 10).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void VolumeChosenInTheMenuIsSavedAndReadBack()
+        {
+            System.Environment.CurrentDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
+            File.Delete("dat/volume.dat");
+            using (MainForm form = new MainForm())
+            {
+                Assert.Equal(3, MainForm.BGMVolume);
+                item(form, 0, 5).PerformClick();
+                item(form, 1, 0).PerformClick();
+                Assert.Equal(5, MainForm.BGMVolume);
+                Assert.Equal(0, MainForm.SEVolume);
+                Assert.False(item(form, 0, 3).Checked);
+                form.SaveVolume();
+            }
+            using (MainForm form = new MainForm())
+            {
+                Assert.Equal(5, MainForm.BGMVolume);
+                Assert.Equal(0, MainForm.SEVolume);
+                Assert.True(item(form, 0, 5).Checked);
+                Assert.True(item(form, 1, 0).Checked);
+            }
+            File.Delete("dat/volume.dat");
+            new MainForm().Dispose();
+        }
+
+        private static ToolStripMenuItem item(MainForm form, int menu, int volume)
+        {
+            return (ToolStripMenuItem)((ToolStripMenuItem)form.MainMenuStrip.Items[menu]).DropDownItems[volume];
+        }
+    }
+}
