@@ -78,8 +78,8 @@ namespace TelroRel {
             context.SceneController = sceneContoller;
 
             // Title must be requested after the context is complete, since scenes read devices
-            // from it.
-            sceneContoller.TransitScene(PRIREDORScenes.Title);
+            // from it. The -edit switch starts the stage editor instead.
+            sceneContoller.TransitScene(Array.IndexOf(Environment.GetCommandLineArgs(), "-edit") > 0 ? PRIREDORScenes.Edit : PRIREDORScenes.Title);
 
             //--- ここまで：ゲーム固有の初期化ここまで //※※※※※※※
 

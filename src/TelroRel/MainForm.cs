@@ -64,6 +64,15 @@ namespace TelroRel {
             return parent;
         }
 
+        // Main.MainLoop runs only while the form itself has the focus, which Mono doesn't give
+        // back when a dialog closes; the form is enabled again then.
+        protected override void OnEnabledChanged(EventArgs e) {
+            base.OnEnabledChanged(e);
+            if (Enabled) {
+                Focus();
+            }
+        }
+
         public void SaveVolume() {
             File.WriteAllLines(VolumeFile, new string[] { bgmVolume.ToString(), seVolume.ToString() });
         }

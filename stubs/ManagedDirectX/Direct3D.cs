@@ -117,7 +117,14 @@ namespace Microsoft.DirectX.Direct3D
             }
             Bitmap image = texture.Bitmap;
             RectangleF src = RectangleF.FromLTRB(v[0].Tu * image.Width, v[0].Tv * image.Height, v[3].Tu * image.Width, v[3].Tv * image.Height);
-            if (src.Width <= 0 || src.Height <= 0) return;
+            if (src.Width <= 0 || src.Height <= 0 || color.A == 0) return;
+            if (color.ToArgb() == Color.White.ToArgb())
+            {
+                graphics.DrawImage(image, dest, src, GraphicsUnit.Pixel);
+                return;
+            }
+            // GDI+ applies a colour matrix to the whole image, so only the drawn part is given one.
+            using (Bitmap part = image.Clone(src, PixelFormat.Format32bppArgb))
             using (ImageAttributes attributes = new ImageAttributes())
             {
                 ColorMatrix matrix = new ColorMatrix();
@@ -126,7 +133,7 @@ namespace Microsoft.DirectX.Direct3D
                 matrix.Matrix22 = color.B / 255f;
                 matrix.Matrix33 = color.A / 255f;
                 attributes.SetColorMatrix(matrix);
-                graphics.DrawImage(image, dest, src, GraphicsUnit.Pixel, attributes);
+                graphics.DrawImage(part, dest, new RectangleF(0, 0, part.Width, part.Height), GraphicsUnit.Pixel, attributes);
             }
         }
 

@@ -58,6 +58,8 @@ namespace Microsoft.DirectX.DirectInput
             if (form != null) form.KeyPreview = true;
             parent.KeyDown += delegate(object sender, KeyEventArgs e) { set(e.KeyCode, true); };
             parent.KeyUp += delegate(object sender, KeyEventArgs e) { set(e.KeyCode, false); };
+            // A foreground device loses the keyboard with the focus: no key stays held.
+            parent.LostFocus += delegate { Array.Clear(down, 0, down.Length); };
         }
 
         private void set(Keys code, bool isDown)

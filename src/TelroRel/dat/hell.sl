@@ -1,0 +1,1 @@
+hell01.dat,thumb_default.png
