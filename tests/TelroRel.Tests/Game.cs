@@ -1,5 +1,8 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
 using scn_tst.scene;
@@ -49,6 +52,37 @@ namespace TelroRel.Tests
             Frames(framesAfter);
         }
 
+        /// <summary>Holds the key down for the given number of frames.</summary>
+        public void Hold(Keys key, int frames)
+        {
+            Down(key);
+            Frames(frames);
+            Up(key);
+        }
+
+        /// <summary>Runs frames until the scene is of the given type, for at most a few seconds.</summary>
+        public T WaitFor<T>() where T : SceneBase
+        {
+            for (int i = 0; i < 300 && !(Scene is T); i++)
+            {
+                Thread.Sleep(15);
+                Frames(1);
+            }
+            return Assert.IsType<T>(Scene);
+        }
+
+        /// <summary>Writes a stage of the test's own to dat/ and opens it as StageSelect does.</summary>
+        public MainScene OpenStage(string clear, int motif, params string[] rows)
+        {
+            File.WriteAllLines("dat/test.dat", new[] { rows[0].Length + "," + rows.Length + "," + clear + "," + motif }.Concat(rows));
+            Context.StageFile = "test.dat";
+            Context.StageNum = 1;
+            Context.Difficulty = 0;
+            Controller.TransitScene(PRIREDORScenes.Main);
+            Frames(1);
+            return Assert.IsType<MainScene>(Scene);
+        }
+
         public void Down(Keys key) { raise("OnKeyDown", key); }
         public void Up(Keys key) { raise("OnKeyUp", key); }
 
@@ -66,10 +100,19 @@ namespace TelroRel.Tests
             return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
+        public static T Get<T>(object o, string name)
+        {
+            return (T)field(o, name);
+        }
+
         public void Dispose()
         {
             Main.Dispose();
             Form.Dispose();
+            foreach (string written in new[] { "dat/test.dat", "dat/edit.dat", "dat/ya.dat" })
+            {
+                File.Delete(written);
+            }
         }
     }
 }
