@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.IO;
-using System.Threading;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,13 +16,45 @@ namespace TelroRel.Tests
                 game.Frames(1);
                 Assert.IsType<TitleScene>(game.Scene);
                 Color first = game.Frame.GetPixel(320, 200);
-                Thread.Sleep(250);
+                System.Threading.Thread.Sleep(250);
                 game.Frames(1);
                 // The background fades in from black over 200 ms; the menu strip's 24 pixels stay clear.
                 Assert.Equal(Color.FromArgb(0x20, 0x30, 0x50).ToArgb(), game.Frame.GetPixel(320, 200).ToArgb());
                 Assert.NotEqual(first.ToArgb(), game.Frame.GetPixel(320, 200).ToArgb());
                 Assert.Equal(Color.Black.ToArgb(), game.Frame.GetPixel(320, 10).ToArgb());
             }
+        }
+
+        [Fact]
+        public void EscapeAsksAndOnlyYesClosesTheWindow()
+        {
+            using (Game game = new Game())
+            {
+                game.Frames(1);
+                answer(DialogResult.No);
+                game.Press(Keys.Escape);
+                Assert.True(game.Form.Created);
+                game.Frames(1);
+                Assert.True(game.Form.Focused);     // the game goes on
+                answer(DialogResult.Yes);
+                game.Press(Keys.Escape);
+                Assert.False(game.Form.Created);
+            }
+        }
+
+        /// <summary>Answers the next message box once it is open.</summary>
+        private static void answer(DialogResult result)
+        {
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is MainForm));
+                if (box == null) return;
+                timer.Dispose();
+                box.DialogResult = result;
+            };
+            timer.Start();
         }
 
         [Fact]
