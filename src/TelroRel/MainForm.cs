@@ -12,8 +12,8 @@ namespace TelroRel {
         private const string VolumeFile = "dat/volume.dat";
         private const int MaxVolume = 5;
 
-        private static int bgmVolume = 3;
-        private static int seVolume = 3;
+        private static int bgmVolume;
+        private static int seVolume;
 
         public static int BGMVolume {
             get { return bgmVolume; }
