@@ -105,6 +105,7 @@ namespace MyUtil
             {
                 vertices[i].Z = 0.0f;
                 vertices[i].Color = color.ToArgb();
+                vertices[i].Rhw = 1.0f;
             }
             drawRectPrim(vertices, null);
         }
@@ -367,9 +368,9 @@ namespace MyUtil
         {
             if (device == null) return;
 
-            // Every vertex is moved 24 pixels down here, in the array that was passed in. An array
-            // given to DrawTexture directly comes back shifted, and it moves again if it is drawn
-            // a second time.
+            // Every vertex is drawn 24 pixels lower, below the window's menu strip. The shift is
+            // made on a copy, so an array given to DrawTexture directly keeps its coordinates.
+            verts = (CustomVertex.TransformedColoredTextured[])verts.Clone();
             for (int i = 0; i < verts.Length; i++)
                 verts[i].Y += 24;
 
@@ -433,6 +434,8 @@ namespace MyUtil
             // デバイスの破棄
             if (device != null)
                 device.Dispose();
+
+            GC.SuppressFinalize(this);
         }
     }
 }

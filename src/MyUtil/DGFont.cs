@@ -52,6 +52,7 @@ namespace MyUtil
         public void Dispose()
         {
             texture.Dispose();
+            System.GC.SuppressFinalize(this);
         }
     }
 }

@@ -70,6 +70,7 @@ namespace MyUtil{
 					this.height = img.Height;
 				}
 				// テクスチャをロード
+				Texture oldTexture = texture;
 				texture = TextureLoader.FromFile(
 						device, filename,			// デバイスとファイル名
 						this.width,			// テクスチャの幅
@@ -81,6 +82,10 @@ namespace MyUtil{
 						Filter.None,	// 画像縮小時のフィルタ
 						Filter.None,	// 画像拡大時のフィルタ
 						colorKey);			// 透過する色(0で透過なし)
+				// 前に読み込んだテクスチャを破棄
+				if(oldTexture != null){
+					oldTexture.Dispose();
+				}
 
 			}catch{
 				// Any failure returns false. Width and height may already hold the new image's
@@ -115,6 +120,7 @@ namespace MyUtil{
 			if(texture != null){
 				texture.Dispose();
 			}
+			System.GC.SuppressFinalize(this);
 		}
 	}
 }

@@ -45,12 +45,12 @@ namespace MyUtil
       System.Text.Encoding sjisEnc =
                 System.Text.Encoding.GetEncoding("Shift_JIS");
 
-      StreamReader fileReader;
+      FileStream fileReader;
 
       // 先にすべてファイル名とサイズを合わせた分のサイズを割り出す。
       foreach(FileProperty prop in fileList)
       {
-        addressSize  += prop.Filename.Length;
+        addressSize  += sjisEnc.GetByteCount(prop.Filename);
         fileSizeSize += prop.FileSize.ToString().Length;
       }
 
@@ -62,6 +62,8 @@ namespace MyUtil
       headerAddress = addressSize + fileSizeSize + headerSize;
 
       StreamWriter fileWriter = new StreamWriter(filename, false, sjisEnc);
+      // The header size above counts two bytes for each line's end.
+      fileWriter.NewLine = "\r\n";
 
       string output;
 
@@ -79,14 +81,16 @@ namespace MyUtil
 
       // The marker is written without a newline, so the first file's content follows it directly.
       fileWriter.Write('?');
+      fileWriter.Flush();
 
+      // The contents are copied byte for byte, so they keep the sizes in the header.
       foreach(FileProperty prop in fileList)
       {
-        fileReader = new StreamReader(prop.Filename, sjisEnc);
+        fileReader = new FileStream(prop.Filename, FileMode.Open, FileAccess.Read);
 
-        output = fileReader.ReadToEnd();
+        fileReader.CopyTo(fileWriter.BaseStream);
 
-        fileWriter.Write(output);
+        fileReader.Close();
       }
 
       fileWriter.Close();

@@ -89,7 +89,7 @@ namespace MyUtil
       MemoryStream    memStream = new MemoryStream();
 
       FileStream      fileReader = new FileStream(packFilename
-                                                  , FileMode.Open);
+                                                  , FileMode.Open, FileAccess.Read);
 
       fileReader.Seek(prop.HeaderAddress, SeekOrigin.Begin);
 

@@ -138,5 +138,31 @@ namespace TelroRel.Tests
             Assert.Null(pack.GetStream(@".\t.dat"));
             File.Delete("pack.tmp");
         }
+
+        [Fact]
+        public void PackFileKeepsEveryFileByteForByteBehindAJapaneseName()
+        {
+            byte[] binary = { 0x82, 0xFF, 0x00, 0x0A, 0x81 };
+            File.WriteAllBytes("ステージ.bin", binary);
+            File.WriteAllText("s.dat", "5,1,0,0\r\n");
+            PackFile packer = new PackFile();
+            packer.Push("ステージ.bin");
+            packer.Push("s.dat");
+            packer.Pack("pack.tmp");
+            UnPackFile pack = new UnPackFile();
+            pack.UnPack("pack.tmp");
+            using (StreamReader found = pack.GetStream("ステージ.bin"))
+            {
+                Assert.Equal(binary, ((MemoryStream)found.BaseStream).ToArray());
+            }
+            using (StreamReader found = pack.GetStream("s.dat"))
+            {
+                Assert.Equal("5,1,0,0\r\n", found.ReadToEnd());
+            }
+            foreach (string written in new[] { "ステージ.bin", "s.dat", "pack.tmp" })
+            {
+                File.Delete(written);
+            }
+        }
     }
 }

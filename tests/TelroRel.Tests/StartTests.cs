@@ -26,6 +26,22 @@ namespace TelroRel.Tests
         }
 
         [Fact]
+        public void DrawingAVertexArrayTwiceLeavesItWhereItWas()
+        {
+            using (Game game = new Game())
+            {
+                MyUtil.DGTexture texture = new MyUtil.DGTexture("image/font.png");
+                Microsoft.DirectX.Direct3D.CustomVertex.TransformedColoredTextured[] vertices =
+                    new Microsoft.DirectX.Direct3D.CustomVertex.TransformedColoredTextured[4];
+                vertices[2].Y = vertices[3].Y = 10;
+                game.Context.dgDevice.DrawTexture(texture, vertices);
+                game.Context.dgDevice.DrawTexture(texture, vertices);
+                Assert.Equal(0, vertices[0].Y);
+                Assert.Equal(10, vertices[3].Y);
+            }
+        }
+
+        [Fact]
         public void EscapeAsksAndOnlyYesClosesTheWindow()
         {
             using (Game game = new Game())
