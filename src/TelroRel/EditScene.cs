@@ -333,6 +333,8 @@ namespace TelroRel
                         mapData[i, j] = new MapTip(MapTipType.Wall);
                     }
                 }
+                // -1 until a row holds the start, as for a new stage.
+                playerX = playerY = -1;
                 //中身
                 for (int i = 0; i < sizeY; i++)
                 {

@@ -228,7 +228,10 @@ namespace TelroRel {
                     decryptor, CryptoStreamMode.Read);
 
             // 復号化ストリームから全データ読み取る
-            string writeString = new StreamReader(decryptStrm).ReadToEnd();
+            StreamReader decryptReader = new StreamReader(decryptStrm);
+            string writeString = decryptReader.ReadToEnd();
+            // 読み込みを閉じる（復号化ストリームとファイルも閉じられる）
+            decryptReader.Close();
 
             // 出力先ファイルのストリーム取得
             StreamWriter outFileStreamWriter = new StreamWriter(outputFilename);
@@ -808,8 +811,8 @@ namespace TelroRel {
 		// 音量を再設定する
 		private void setVolume() {
 			// BGM音量設定
-			Vox.SetVolume(bgmID, 2000 * bgmVolume);
-            Vox.SetVolume(fanfareID, 2000 * bgmVolume);
+			Vox.SetVolume(bgmID, 2000 * bgmVolume - 10000);
+            Vox.SetVolume(fanfareID, 2000 * bgmVolume - 10000);
 
 			// SE音量設定
 			if(seVolume == 0){

@@ -398,8 +398,8 @@ namespace TelroRel
 
      private void setVolume()
      {
-       // For example, bgmVolume 3 gives 6000.
-       Vox.SetVolume(voxBGM, 2000 * bgmVolume);
+       // For example, bgmVolume 3 gives -4000, and 0 gives -10000 (silent).
+       Vox.SetVolume(voxBGM, 2000 * bgmVolume - 10000);
        if (seVolume == 0)
        {
          sbCursor.Volume = -10000;

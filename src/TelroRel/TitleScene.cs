@@ -80,8 +80,8 @@ namespace TelroRel
 
 		private void setVolume()
 		{
-			// The volume setting is scaled by 2000, so a setting of 3 sends 6000 to the player.
-			Vox.SetVolume(voxBGM, bgmVolume*2000);
+			// The player takes -10000 (silent) to 0, so a setting of 3 sends -4000 and 5 sends 0.
+			Vox.SetVolume(voxBGM, bgmVolume*2000 - 10000);
 		}
 
 		/// <summary>

@@ -1,6 +1,6 @@
-/* Stand-in for vox.dll, the ogg music player: no sound is output. Load takes the file's length
- * from libvorbisfile; while a sound plays its position follows real time, wraps at the end while
- * loops remain and is 0 again, stopped, when it is done. */
+/* Stand-in for vox.dll, the ogg music player: no sound is output and volumes are only kept. Load
+ * takes the file's length from libvorbisfile; while a sound plays its position follows real time,
+ * wraps at the end while loops remain and is 0 again, stopped, when it is done. */
 #include <time.h>
 #include <vorbis/vorbisfile.h>
 
@@ -109,6 +109,13 @@ int VoxSetVolume(int id, int volume)
     if (!s) return 0;
     s->volume = volume;
     return 1;
+}
+
+int VoxGetVolume(int id)
+{
+    Sound *s = get(id);
+    if (!s) return 0;
+    return s->volume;
 }
 
 int VoxGetCurrentTime(int id)

@@ -150,6 +150,20 @@ namespace TelroRel.Tests
         }
 
         [Fact]
+        public void AStageSavedWithoutAStartLoadsWithoutOne()
+        {
+            using (Game game = new Game())
+            {
+                openEditor(game, null);
+                game.Press(Keys.W);
+                openEditor(game, "edit.dat");
+                game.Press(Keys.W);
+                Assert.Equal(-1, get(game, "playerX"));
+                Assert.Equal("00000", File.ReadAllLines("dat/edit.dat")[1]);
+            }
+        }
+
+        [Fact]
         public void SaveThenLoadGivesTheSameStage()
         {
             using (Game game = new Game())

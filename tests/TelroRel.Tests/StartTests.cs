@@ -99,6 +99,26 @@ namespace TelroRel.Tests
             new MainForm().Dispose();
         }
 
+        [Fact]
+        public void EachSceneSendsTheBGMVolumeInThePlayersRange()
+        {
+            using (Game game = new Game())
+            {
+                game.Frames(1);
+                item(game.Form, 0, 5).PerformClick();
+                game.Frames(1);
+                Assert.Equal(0, Vox.GetVolume(Game.Get<int>(game.Scene, "voxBGM")));   // full
+                item(game.Form, 0, 0).PerformClick();
+                game.Frames(1);
+                Assert.Equal(-10000, Vox.GetVolume(Game.Get<int>(game.Scene, "voxBGM")));   // silent
+                game.Press(Keys.Space);
+                Assert.Equal(-10000, Vox.GetVolume(Game.Get<int>(game.Scene, "voxBGM")));
+                game.OpenStage("0", 0, "Pa0a0");
+                Assert.Equal(-10000, Vox.GetVolume(Game.Get<int>(game.Scene, "bgmID")));
+                Assert.Equal(-10000, Vox.GetVolume(Game.Get<int>(game.Scene, "fanfareID")));
+            }
+        }
+
         private static ToolStripMenuItem item(MainForm form, int menu, int volume)
         {
             return (ToolStripMenuItem)((ToolStripMenuItem)form.MainMenuStrip.Items[menu]).DropDownItems[volume];
