@@ -30,8 +30,6 @@ namespace TelroRel.Tests
             using (Game game = new Game())
             {
                 game.OpenStage("0", 0, "P00a0a0");
-                // The scene has closed the pack it read the stages from.
-                new System.IO.FileStream("dat/kawa.dat", System.IO.FileMode.Open, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None).Dispose();
                 int x = player(game).X;
                 game.Press(Keys.Right, 5);
                 Assert.Equal(x + 1, player(game).X);

@@ -149,6 +149,7 @@ namespace TelroRel.Tests
             packer.Push("ステージ.bin");
             packer.Push("s.dat");
             packer.Pack("pack.tmp");
+            new FileStream("s.dat", FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();   // Pack has closed it
             UnPackFile pack = new UnPackFile();
             pack.UnPack("pack.tmp");
             using (StreamReader found = pack.GetStream("ステージ.bin"))
