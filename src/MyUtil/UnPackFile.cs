@@ -103,7 +103,7 @@ namespace MyUtil
 
       memStream.Seek(0, SeekOrigin.Begin);
 
-      // The bytes are decoded as Shift_JIS, matching how they were packed.
+      // The bytes, kept as they were in the packed file, are decoded as Shift_JIS text.
       StreamReader openFile = new StreamReader(memStream, sjisEnc);
 
       return openFile;
