@@ -113,7 +113,9 @@ namespace MyUtil
         // テクスチャの関数
         public void DrawTexture(DGTexture texture, CustomVertex.TransformedColoredTextured[] vertices)
         {
-            drawRectPrim(vertices, texture.Texture);
+            // drawRectPrim shifts the vertices it is given, so the caller's array is drawn from a
+            // copy and keeps its coordinates.
+            drawRectPrim((CustomVertex.TransformedColoredTextured[])vertices.Clone(), texture.Texture);
         }
 
         // テクスチャの関数
@@ -368,9 +370,8 @@ namespace MyUtil
         {
             if (device == null) return;
 
-            // Every vertex is drawn 24 pixels lower, below the window's menu strip. The shift is
-            // made on a copy, so an array given to DrawTexture directly keeps its coordinates.
-            verts = (CustomVertex.TransformedColoredTextured[])verts.Clone();
+            // Every vertex is moved 24 pixels down here, below the window's menu strip, in the
+            // array that was passed in.
             for (int i = 0; i < verts.Length; i++)
                 verts[i].Y += 24;
 
