@@ -113,7 +113,7 @@ namespace TelroRel
                 // Assigned before loading because initTexture uses the device. Any failure in
                 // these steps shows a message and ends the program.
                 dgDevice = (context as SceneContext).dgDevice;
-                inputDevice = (context as SceneContext).InutDevice;
+                inputDevice = (context as SceneContext).InputDevice;
                 // Must run before initTexture, which picks image files by the loaded motif.
                 loadStateData((context as SceneContext).StageFile);
                 initMember();

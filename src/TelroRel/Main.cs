@@ -15,7 +15,7 @@ namespace TelroRel {
 
         Microsoft.DirectX.DirectSound.Device soundDevice;
         InputDevice inputDevice;
-        SceneController<PRIREDORScenes> sceneContoller;
+        SceneController<PRIREDORScenes> sceneController;
 
         SceneContext context;
         public bool InitializeApplication(MainForm form) {
@@ -65,8 +65,8 @@ namespace TelroRel {
             inputDevice.GetState();
 
             // シーンコントローラ
-            sceneContoller = new SceneController<PRIREDORScenes>();
-            sceneContoller.SetFactory(new PRIREDORSceneFactory());
+            sceneController = new SceneController<PRIREDORScenes>();
+            sceneController.SetFactory(new PRIREDORSceneFactory());
 
 
             //--- ここから：ゲーム固有の初期化 //※※※※※※※※※※※
@@ -74,12 +74,12 @@ namespace TelroRel {
             context = new SceneContext();
             context.dgDevice = dgdevice;
             context.SoundDevice = soundDevice;
-            context.InutDevice = inputDevice;
-            context.SceneController = sceneContoller;
+            context.InputDevice = inputDevice;
+            context.SceneController = sceneController;
 
             // Title must be requested after the context is complete, since scenes read devices
             // from it. The -edit switch starts the stage editor instead.
-            sceneContoller.TransitScene(Array.IndexOf(Environment.GetCommandLineArgs(), "-edit") > 0 ? PRIREDORScenes.Edit : PRIREDORScenes.Title);
+            sceneController.TransitScene(Array.IndexOf(Environment.GetCommandLineArgs(), "-edit") > 0 ? PRIREDORScenes.Edit : PRIREDORScenes.Title);
 
             //--- ここまで：ゲーム固有の初期化ここまで //※※※※※※※
 
@@ -108,7 +108,7 @@ namespace TelroRel {
 
             //--- ここから：ゲーム固有の処理 //※※※※※※※※※※※※※※※※※※※※※※※
 
-            bool ret = this.sceneContoller.DoFrame(context);
+            bool ret = this.sceneController.DoFrame(context);
             // DoFrame returning false ends the game by closing the form, which stops the loop in
             // Program.
             if (!ret) {

@@ -183,7 +183,7 @@ namespace TelroRel {
 
 				dgDevice = ((SceneContext)context).dgDevice;
 				soundDevice = ((SceneContext)context).SoundDevice;
-				inputDevice = ((SceneContext)context).InutDevice;
+				inputDevice = ((SceneContext)context).InputDevice;
 
 				// The stage has to load first, because it sets motif, and initTexture and
 				// initSound choose files by motif.

@@ -35,7 +35,7 @@ namespace TelroRel {
             set { soundDevice_ = value; }
         }
 
-        public MyUtil.InputDevice InutDevice {
+        public MyUtil.InputDevice InputDevice {
             get { return inputDevice_; }
             set { inputDevice_ = value; }
         }

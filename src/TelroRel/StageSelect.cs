@@ -727,7 +727,7 @@ namespace TelroRel
      private void OnMove_LevelSelect(object context)
      {
        int sl = selectedLevel_;
-       InputDevice id = ((SceneContext)context).InutDevice;
+       InputDevice id = ((SceneContext)context).InputDevice;
 
        // カーソル位置の操作
        if (id.IsPush(Key.LeftArrow))
@@ -851,7 +851,7 @@ namespace TelroRel
        int mc = menuCursor_;                  // メニューカーソルを保存したインデックス
        int row = stageCursor_ / HorizontalStage;  // 行数
 
-       InputDevice id = ((SceneContext)context).InutDevice;
+       InputDevice id = ((SceneContext)context).InputDevice;
        
        // カーソルの位置
        if (id.IsPush(Key.LeftArrow))

@@ -104,7 +104,7 @@ namespace TelroRel
 			// the same switch again.
 			for (int i=0; i<256; i++)
 			{
-				if (c.InutDevice.IsPush((Key)i))
+				if (c.InputDevice.IsPush((Key)i))
 				{
 					c.SceneController.TransitScene(PRIREDORScenes.StageSelect);
 				}
