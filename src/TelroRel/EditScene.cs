@@ -115,7 +115,7 @@ namespace TelroRel
                 dgDevice = (context as SceneContext).dgDevice;
                 inputDevice = (context as SceneContext).InputDevice;
                 // Must run before initTexture, which picks image files by the loaded motif.
-                loadStateData((context as SceneContext).StageFile);
+                loadStageData((context as SceneContext).StageFile);
                 initMember();
                 initTexture();
             }
@@ -271,20 +271,20 @@ namespace TelroRel
 
         #region load
 
-        private void loadStateData(string stageFilename_)
+        private void loadStageData(string stageFilename_)
         {
             stageFilename = stageFilename_;
 
             if (stageFilename == null)
             {
-                loadStateData_New();
+                loadStageData_New();
                 return;
             }
 
-            loadStateData_Exist();
+            loadStageData_Exist();
         }
 
-        private void loadStateData_New()
+        private void loadStageData_New()
         {
             // A new stage is a 5x5 floor grid saved as edit.dat.
             sizeX = sizeY = 5;
@@ -308,7 +308,7 @@ namespace TelroRel
             playerX = playerY = -1;
         }
 
-        private void loadStateData_Exist()
+        private void loadStageData_Exist()
         {
             // File layout: a header "sizeX,sizeY,condition,motif" followed by sizeY rows of at
             // least sizeX characters. A short or missing row throws, and Initialize catches that.
@@ -1037,7 +1037,7 @@ namespace TelroRel
             using (FileStream fs = new FileStream(DataPath + stageFilename, FileMode.Create))
             using (StreamWriter sw = new StreamWriter(fs))
             {
-                // The header matches what loadStateData_Exist parses: width, height, condition
+                // The header matches what loadStageData_Exist parses: width, height, condition
                 // character and motif integer.
                 sw.WriteLine(String.Format("{0},{1},{2},{3}", sizeX, sizeY, getClearConditionChar(), (int)motif));
                 for (int i = 0; i < sizeY; i++)

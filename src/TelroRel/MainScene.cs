@@ -177,7 +177,7 @@ namespace TelroRel {
 		
 		public override void Initialize(object context) {
 			try {
-                // This writes naru.dat, which loadStateData unpacks. The file is deleted at the
+                // This writes naru.dat, which loadStageData unpacks. The file is deleted at the
                 // end of the try block, so it only exists while the scene loads.
                 decryptFile(DataPath + @"kawa.dat", DataPath + @"naru.dat", "KEY_HERE");
 
@@ -187,7 +187,7 @@ namespace TelroRel {
 
 				// The stage has to load first, because it sets motif, and initTexture and
 				// initSound choose files by motif.
-				loadStateData(((SceneContext)context).StageFile);
+				loadStageData(((SceneContext)context).StageFile);
 				this.stageNum = ((SceneContext)context).StageNum;
 				this.stageLevel = ((SceneContext)context).Difficulty;
 
@@ -435,7 +435,7 @@ namespace TelroRel {
 
 		// ステージ情報をstageFilenameから読み込む
 		// ステージ情報をゲーム用に再加工する
-		private void loadStateData(string stageFilename_) {
+		private void loadStageData(string stageFilename_) {
 			// 各データ
 			this.stageFilename = stageFilename_;
 			
@@ -553,7 +553,7 @@ namespace TelroRel {
 						// unknown characters stay Wall.
 						default:
 							if(motif == Motif.Jazz){
-								loadStateData_Jazz(s[x - lefEdge], x, y);
+								loadStageData_Jazz(s[x - lefEdge], x, y);
 							}
 							break;
 					}
@@ -645,7 +645,7 @@ namespace TelroRel {
 		}
 
 		// ジャズモチーフのステージ情報の一部を読み込む
-		private void loadStateData_Jazz(char c, int x, int y){
+		private void loadStageData_Jazz(char c, int x, int y){
 			switch(c){
 				case '2':
 					mapData[y,x].Type = MapTipType.Wall2;
@@ -1696,7 +1696,7 @@ namespace TelroRel {
 		// count：今まで判定してきた消滅対象ブロック数
 		private void checkBlockDisappearance2(int y, int x, MapTipType type, ref bool[,] flag, ref int count) {
 			// The recursion never bounds-checks x±1 or y±1. It depends on the outer ring of walls
-			// added in loadStateData, which keeps every block at least one cell from the edge.
+			// added in loadStageData, which keeps every block at least one cell from the edge.
 			// Only tiles in Normal state join a group, so blocks that are still sliding, falling
 			// or fading are never counted.
 			flag[y, x] = true;	// 消すフラグを格納
