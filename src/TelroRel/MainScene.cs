@@ -454,7 +454,7 @@ namespace TelroRel {
 
 			// 一旦ステージ情報を保持する配列
 			string s = sr.ReadLine();
-			int lefEdge, riEdge, upEdge, doEdge, sizeX_, sizeY_;
+			int leftEdge, rightEdge, upEdge, downEdge, sizeX_, sizeY_;
 			string[] infRead = new string[4];
 
 			// The header line is width,height,clear condition,motif. Each following row must have
@@ -465,15 +465,15 @@ namespace TelroRel {
 			// Each side gets at least one wall column and row, and small maps are centred inside a
 			// 14x14 grid. For example, width 10 gives left = max(2,1) = 2 and right =
 			// max(14-10-2,1) = 2, so 14 in total. Width 20 gives 1+20+1 = 22.
-			lefEdge = System.Math.Max((MinBlockNumX - sizeX_)/2, 1);
-			riEdge = System.Math.Max(MinBlockNumX - sizeX_ - lefEdge, 1);
+			leftEdge = System.Math.Max((MinBlockNumX - sizeX_)/2, 1);
+			rightEdge = System.Math.Max(MinBlockNumX - sizeX_ - leftEdge, 1);
 			upEdge = System.Math.Max((MinBlockNumY - sizeY_)/2, 1);
-			doEdge = System.Math.Max(MinBlockNumY - sizeY_ - upEdge, 1);
+			downEdge = System.Math.Max(MinBlockNumY - sizeY_ - upEdge, 1);
 			
 			// The border ring lets movePlayer read x±2 and moveBlock read neighbours without going
 			// out of range, since a player or block always stands inside it.
-			this.sizeX = lefEdge + sizeX_ + riEdge;
-			this.sizeY = upEdge + sizeY_ + doEdge;
+			this.sizeX = leftEdge + sizeX_ + rightEdge;
+			this.sizeY = upEdge + sizeY_ + downEdge;
 			mapData = new MapTip[sizeY,sizeX];
 			scrollX = scrollY = 0;
 
@@ -491,8 +491,8 @@ namespace TelroRel {
 
 			for(int y = upEdge; y < sizeY_ + upEdge; y++){
 				s = sr.ReadLine();
-				for(int x = lefEdge; x < sizeX_ + lefEdge; x++){
-					switch (s[x - lefEdge]) {
+				for(int x = leftEdge; x < sizeX_ + leftEdge; x++){
+					switch (s[x - leftEdge]) {
 						case '0':
 							mapData[y, x].Type = MapTipType.Floor;
 							break;
@@ -553,7 +553,7 @@ namespace TelroRel {
 						// unknown characters stay Wall.
 						default:
 							if(motif == Motif.Jazz){
-								loadStageData_Jazz(s[x - lefEdge], x, y);
+								loadStageData_Jazz(s[x - leftEdge], x, y);
 							}
 							break;
 					}
