@@ -1127,7 +1127,7 @@ namespace TelroRel
 
             drawBlockFirst();
             drawBlockSecond();
-            drawFlame();
+            drawFrame();
             drawRightObject();
             drawCursor();
 
@@ -1286,7 +1286,7 @@ namespace TelroRel
             }
         }
 
-        private void drawFlame()
+        private void drawFrame()
         {
             Color c = Color.Blue;
             // The blue bars form a 16 px border around the 480x480 map area. The map view is

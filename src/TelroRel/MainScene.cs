@@ -1731,7 +1731,7 @@ namespace TelroRel {
 			drawBlockFirst();
 			drawBlockSecond();
 			drawBlockThird();
-			drawFlame();
+			drawFrame();
 			drawRightObject();
 			switch(gameState) {
 			case GameState.Menu:
@@ -2159,7 +2159,7 @@ namespace TelroRel {
 		}
 
 		// 枠描画処理
-		private void drawFlame(){
+		private void drawFrame(){
 		    int up, down;
 			if(gameState == GameState.Scroll){
 				up = 2;
@@ -2180,7 +2180,7 @@ namespace TelroRel {
 			int menuYInc = 120;
 			int menuXWindowSize = 320;
 			int menuYWindowSize = 200;
-			int menuFlameSize = 16;
+			int menuFrameSize = 16;
 			int xTextDecision = 3;
 			int yTextDecision = 20;
 			
@@ -2189,9 +2189,9 @@ namespace TelroRel {
 			string[] menuString = {"Continue", "ReStart", "StageSelect"};
 
 			dgDevice.DrawTexture(frameTexture, 4, menuXInc, menuYInc, Color.White);
-			dgDevice.DrawTexture(frameTexture, 5, menuXInc, menuYInc + menuFlameSize, Color.White);
+			dgDevice.DrawTexture(frameTexture, 5, menuXInc, menuYInc + menuFrameSize, Color.White);
 			dgDevice.DrawTexture(frameTexture, 4, menuXInc, menuYInc + menuYWindowSize, Color.White);
-			dgDevice.DrawTexture(frameTexture, 5, menuXInc + menuXWindowSize - menuFlameSize, menuYInc + menuFlameSize, Color.White);
+			dgDevice.DrawTexture(frameTexture, 5, menuXInc + menuXWindowSize - menuFrameSize, menuYInc + menuFrameSize, Color.White);
 
 			Color menuColor;
 			for(int i = 0; i < menuString.Length; i++) {
@@ -2202,7 +2202,7 @@ namespace TelroRel {
 					menuColor = Color.FromArgb(96, 0, 0);
 				}
 				dgDevice.DrawString(font, menuString[i],
-							menuXInc + menuFlameSize + xTextDecision, menuYInc + menuFlameSize + yTextDecision + 50 * i, 0, menuColor);
+							menuXInc + menuFrameSize + xTextDecision, menuYInc + menuFrameSize + yTextDecision + 50 * i, 0, menuColor);
 			}
 		}
 
