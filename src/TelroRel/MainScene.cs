@@ -71,7 +71,7 @@ namespace TelroRel {
 
 		// サウンド関連
 		private Microsoft.DirectX.DirectSound.Device soundDevice;
-		private Microsoft.DirectX.DirectSound.SecondaryBuffer[] soundBuffer = new Microsoft.DirectX.DirectSound.SecondaryBuffer[13];
+		private Microsoft.DirectX.DirectSound.SecondaryBuffer[] soundBuffer = new Microsoft.DirectX.DirectSound.SecondaryBuffer[(int)SE.SENum];
 
 		// 入力機構
 		private MyUtil.InputDevice inputDevice;
@@ -783,19 +783,19 @@ namespace TelroRel {
 			// 効果音
 			Microsoft.DirectX.DirectSound.BufferDescription bufferDesc = new Microsoft.DirectX.DirectSound.BufferDescription();
 			bufferDesc.ControlVolume = true;
-			soundBuffer[0] = new SecondaryBuffer(SoundPath + @"walk.wav", bufferDesc, soundDevice);
-			soundBuffer[1] = new SecondaryBuffer(SoundPath + @"kick.wav", bufferDesc, soundDevice);
-			soundBuffer[2] = new SecondaryBuffer(SoundPath + @"move1.wav", bufferDesc, soundDevice);
-			soundBuffer[3] = new SecondaryBuffer(SoundPath + @"move2.wav", bufferDesc, soundDevice);
-			soundBuffer[4] = new SecondaryBuffer(SoundPath + @"move3.wav", bufferDesc, soundDevice);
-			soundBuffer[5] = new SecondaryBuffer(SoundPath + @"disappear1.wav", bufferDesc, soundDevice);
-			soundBuffer[6] = new SecondaryBuffer(SoundPath + @"disappear2.wav", bufferDesc, soundDevice);
-			soundBuffer[7] = new SecondaryBuffer(SoundPath + @"disappear3.wav", bufferDesc, soundDevice);
-			soundBuffer[8] = new SecondaryBuffer(SoundPath + @"menuselect.wav", bufferDesc, soundDevice);
-			soundBuffer[9] = new SecondaryBuffer(SoundPath + @"fall.wav", bufferDesc, soundDevice);
-			soundBuffer[10] = new SecondaryBuffer(SoundPath + @"dash.wav", bufferDesc, soundDevice);
-			soundBuffer[11] = new SecondaryBuffer(SoundPath + @"menu.wav", bufferDesc, soundDevice);
-			soundBuffer[12] = new SecondaryBuffer(SoundPath + @"undo.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Walk] = new SecondaryBuffer(SoundPath + @"walk.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Kick] = new SecondaryBuffer(SoundPath + @"kick.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Move1] = new SecondaryBuffer(SoundPath + @"move1.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Move2] = new SecondaryBuffer(SoundPath + @"move2.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Move3] = new SecondaryBuffer(SoundPath + @"move3.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Disappear1] = new SecondaryBuffer(SoundPath + @"disappear1.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Disappear2] = new SecondaryBuffer(SoundPath + @"disappear2.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Disappear3] = new SecondaryBuffer(SoundPath + @"disappear3.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Undo] = new SecondaryBuffer(SoundPath + @"menuselect.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Fall] = new SecondaryBuffer(SoundPath + @"fall.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Dash] = new SecondaryBuffer(SoundPath + @"dash.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.Menu] = new SecondaryBuffer(SoundPath + @"menu.wav", bufferDesc, soundDevice);
+			soundBuffer[(int)SE.MenuSelect] = new SecondaryBuffer(SoundPath + @"undo.wav", bufferDesc, soundDevice);
 
 			// 音量ロード
 			bgmVolume = MainForm.BGMVolume;
@@ -824,19 +824,19 @@ namespace TelroRel {
 			else {
 				// For example, seVolume 5 gives -1000 and seVolume 1 gives -1000-4*500 = -3000.
 				// Each effect has its own base level.
-				soundBuffer[0].Volume = -1000 - (5 - seVolume) * 500;
-				soundBuffer[1].Volume = -1000 - (5 - seVolume) * 500;
-				soundBuffer[2].Volume = -100 - (5 - seVolume) * 400;
-				soundBuffer[3].Volume = -100 - (5 - seVolume) * 400;
-				soundBuffer[4].Volume = -100 - (5 - seVolume) * 400;
-				soundBuffer[5].Volume = -1000 - (5 - seVolume) * 500;
-				soundBuffer[6].Volume = -1000 - (5 - seVolume) * 500;
-				soundBuffer[7].Volume = -1000 - (5 - seVolume) * 500;
-				soundBuffer[8].Volume = -800 - (5 - seVolume) * 500;
-				soundBuffer[9].Volume = -900 - (5 - seVolume) * 500;
-				soundBuffer[10].Volume = -1500 - (5 - seVolume) * 500;
-				soundBuffer[11].Volume = -1000 - (5 - seVolume) * 500;
-				soundBuffer[12].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Walk].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Kick].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Move1].Volume = -100 - (5 - seVolume) * 400;
+				soundBuffer[(int)SE.Move2].Volume = -100 - (5 - seVolume) * 400;
+				soundBuffer[(int)SE.Move3].Volume = -100 - (5 - seVolume) * 400;
+				soundBuffer[(int)SE.Disappear1].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Disappear2].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Disappear3].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Undo].Volume = -800 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Fall].Volume = -900 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Dash].Volume = -1500 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.Menu].Volume = -1000 - (5 - seVolume) * 500;
+				soundBuffer[(int)SE.MenuSelect].Volume = -1000 - (5 - seVolume) * 500;
 			}
 		}
 
@@ -1333,10 +1333,9 @@ namespace TelroRel {
 				}
 			}
 			else if(player.State == MapTipState.Kick){
-				// UndoNum also sets the kick length here, so changing the undo depth changes kick
-				// timing and the fall animation too. The block is launched once, at Count 8,
-				// guarded by beforeKick, and the kick pose ends at Count 10.
-				if(player.Count >= UndoNum){
+				// The block is launched once, at Count 8, guarded by beforeKick, and the kick pose
+				// ends at Count 10.
+				if(player.Count >= 10){
 					player.State = MapTipState.Normal;
                     beforeKick = true;
 				}
@@ -1672,10 +1671,10 @@ namespace TelroRel {
 			// visited set and as the result.
 			checkBlockDisappearance2(y, x, type, ref flag, ref count);
 
-			// The table index is (int)type-2, so it assumes Red2 has value 2 and the twelve block
-			// types follow in the order Red2..Green4. The group sizes needed to vanish are 2, 3
-			// and 4. For example, Yellow3 reaches index 6 and needs at least 3 connected blocks.
-			if(count >= blockLimitTable[(int)type-2]) {
+			// The table is indexed from Red2, so it assumes the twelve block types follow in the
+			// order Red2..Green4. The group sizes needed to vanish are 2, 3 and 4. For example,
+			// Yellow3 reaches index 6 and needs at least 3 connected blocks.
+			if(count >= blockLimitTable[type - MapTipType.Red2]) {
 				for(int i = 0; i < sizeY; i++) {
 					for(int j = 0; j < sizeX; j++) {
 						if(flag[i, j]) {
@@ -1906,7 +1905,7 @@ namespace TelroRel {
 									// 落下エフェクト
 									// ここから
 									// 再利用のために一時的に行う
-									int fallNo = UndoNum;
+									int fallNo = 10;
 									// For the first 10 counts of a fall, the block sprite is
 									// cropped from the bottom, 39*Count/10 pixels, so it sinks
 									// into the hole. For example, Count 5 hides 19 rows. After
@@ -2108,7 +2107,7 @@ namespace TelroRel {
 				else if(player.Count < 8) {
 					rectangleNo += 7;
 				}
-				else if(player.Count < UndoNum) {
+				else if(player.Count < 10) {
 					rectangleNo += 8;
 				}
 			}
@@ -2214,9 +2213,9 @@ namespace TelroRel {
 			int no = gameCount / 30 % 4;
 			// Colours rotate every 30 frames. This relies on Red, Blue, Yellow and Green being
 			// consecutive within each size in MapTipType.
-			dgDevice.DrawTexture(objectTexture, getRectangleNo((MapTipType)(MapTipType.Red2 + no)), 215, 350, Color.White);
-			dgDevice.DrawTexture(objectTexture, getRectangleNo((MapTipType)(MapTipType.Red3 + no)), 280, 350, Color.White);
-			dgDevice.DrawTexture(objectTexture, getRectangleNo((MapTipType)(MapTipType.Red4 + no)), 348, 350, Color.White);
+			dgDevice.DrawTexture(objectTexture, getRectangleNo(MapTipType.Red2 + no), 215, 350, Color.White);
+			dgDevice.DrawTexture(objectTexture, getRectangleNo(MapTipType.Red3 + no), 280, 350, Color.White);
+			dgDevice.DrawTexture(objectTexture, getRectangleNo(MapTipType.Red4 + no), 348, 350, Color.White);
 		}
 
 		// 右枠描画
