@@ -270,9 +270,8 @@ namespace TelroRel
        get
        {
          // Pages hold 20 stages, 5 across and 4 down. For example, page 1 with cursor 3 is stage
-         // index 23. The literal 20 here and in StagePerPage must stay equal to HorizontalStage ×
-         // VerticalStage.
-         return (currentPage_ * 20) + stageCursor_;
+         // index 23. StagePerPage must stay equal to HorizontalStage × VerticalStage.
+         return (currentPage_ * StagePerPage) + stageCursor_;
        }
      }
      #endregion
@@ -872,15 +871,15 @@ namespace TelroRel
        {
          if (cursorBlock_ == 0)
          {
-           stageCursor_ -= 5;
-           if (stageCursor_ < 0) stageCursor_ += 5;
+           stageCursor_ -= HorizontalStage;
+           if (stageCursor_ < 0) stageCursor_ += HorizontalStage;
          }
          else
          {
            cursorBlock_ = 0;
            // Coming back up from the menu, a cursor past the last stage is moved onto it. For
            // example, with 29 stages it goes to (29 - 1) % 20 = 8.
-           if (StageIndex >= maxStage_ - 1) stageCursor_ = (maxStage_ - 1) % 20;
+           if (StageIndex >= maxStage_ - 1) stageCursor_ = (maxStage_ - 1) % StagePerPage;
          }
        }
        if (id.IsPush(Key.DownArrow))
@@ -893,11 +892,11 @@ namespace TelroRel
            }
            else
            {
-             stageCursor_ += 5;
+             stageCursor_ += HorizontalStage;
              // 存在しないステージを指定した場合
              if (StageIndex >= maxStage_)
              {
-               stageCursor_ -= 5;
+               stageCursor_ -= HorizontalStage;
                cursorBlock_ = 1;
              }
            }
@@ -908,7 +907,7 @@ namespace TelroRel
          if (cursorBlock_ == 0)
          {
            stageCursor_++;
-           if (stageCursor_ >= 20) stageCursor_ = 19;
+           if (stageCursor_ >= StagePerPage) stageCursor_ = StagePerPage - 1;
            else if (StageIndex >= maxStage_) stageCursor_--;
          }
          else
@@ -1103,20 +1102,20 @@ namespace TelroRel
      {
        int x = 95;
        int y = 155;
-       int page = currentPage_ * 20;
+       int page = currentPage_ * StagePerPage;
 
-       for (int i = 0; i < 4; i++)
+       for (int i = 0; i < VerticalStage; i++)
        {
-         for (int j = 0; j < 5; j++)
+         for (int j = 0; j < HorizontalStage; j++)
          {
-           if ((page + i * 5 + j + 1) <= maxStage_)
+           if ((page + i * HorizontalStage + j + 1) <= maxStage_)
            {
              // 番号表記
-             if ((page + i*5+j+1) < 10) DrawNumber(sc.dgDevice, x + 13, y, page + i*5+j+1);
-             else DrawNumber(sc.dgDevice, x, y, page + i * 5 + j + 1);
+             if ((page + i*HorizontalStage+j+1) < 10) DrawNumber(sc.dgDevice, x + 13, y, page + i*HorizontalStage+j+1);
+             else DrawNumber(sc.dgDevice, x, y, page + i * HorizontalStage + j + 1);
 
              // クリアチェック
-             if (cmap_.isCleared(stageLists_[selectedLevel_][page + i * 5 + j].StageFile) == true)
+             if (cmap_.isCleared(stageLists_[selectedLevel_][page + i * HorizontalStage + j].StageFile) == true)
              {
                sc.dgDevice.DrawTexture(textureSet, (int)TextureRegion.Checkmark, x+30, y-15, Color.White);
              }
