@@ -100,7 +100,7 @@ namespace MyUtil
     /// デバッグ用のメソッドです。<br>
     /// プッシュしたファイル名とファイルサイズをコンソールに出力します。
     /// </summary>
-    public void hoge()
+    public void PrintFileList()
     {
       foreach(FileProperty prop in fileList)
       {

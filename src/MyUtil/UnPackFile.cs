@@ -113,7 +113,7 @@ namespace MyUtil
     /// デバッグ用のメソッドです。<br>
     /// プッシュしたファイル名とアドレスとファイルサイズを表示します。
     /// </summary>
-    public void hoge()
+    public void PrintFileList()
     {
       foreach(FileProperty prop in fileList)
       {
